@@ -1,0 +1,145 @@
+using System;
+
+namespace GameKernel
+{
+	[System.Diagnostics.DebuggerNonUserCode]
+	[System.Diagnostics.DebuggerStepThrough]
+	public sealed class SecureBool : SecureNumberBase<bool>
+	{
+		public static implicit operator bool(SecureBool self)
+		{
+			return self.Value;
+		}
+
+		public static implicit operator SecureBool(bool value)
+		{
+			return new SecureBool(value);
+		}
+
+		public SecureBool()
+		{
+			// Random.Next's upper bound is exclusive, so the share count is 5 to 7.
+			int num = SecureNumberBase<bool>.random.Next(5, 8);
+			this.numbers = new int[num];
+			this.hashSeed = SecureNumberBase<bool>.random.Next(1, 2147483647);
+			this.Value = false;
+		}
+
+		public SecureBool(bool value) : this()
+		{
+			this.Value = value;
+		}
+
+		public SecureBool(SecureBool other) : this(other.Value)
+		{
+		}
+
+		public override bool Value
+		{
+			get
+			{
+				token.Check();
+				int num = 0;
+				int i = 0;
+				int num2 = this.numbers.Length;
+				while (i < num2)
+				{
+					num += this.numbers[i];
+					i++;
+				}
+				// Only a sum of exactly 1 reads as true; for example, shares 3, -7, 12, 0, -7 sum
+				// to 1.
+				return num == 1;
+			}
+			set
+			{
+				if (value)
+				{
+					// Re-randomizes every share on each set, so storing the same value twice
+					// leaves different ints in memory.
+					this.distributeNumber(1, -20, 20, false);
+					this.updateSecure();
+				}
+				else
+				{
+					this.distributeNumber(0, -20, 20, false);
+					this.updateSecure();
+				}
+			}
+		}
+
+		public override int GetHashCode()
+		{
+			int num = this.hashSeed;
+			int i = 0;
+			int num2 = this.numbers.Length;
+			while (i < num2)
+			{
+				// Depends on the random shares and seed, so two instances holding equal values
+				// normally hash differently.
+				num += this.numbers[i] * 104729;
+				i++;
+			}
+			return num;
+		}
+
+		public override string ToString()
+		{
+			return this.Value.ToString();
+		}
+
+		public override TypeCode GetTypeCode()
+		{
+			// Reports Int32 although Value is a bool.
+			return TypeCode.Int32;
+		}
+
+		public override bool Equals(object obj)
+		{
+			IConvertible convertible = obj as IConvertible;
+			// Compares by value with anything Convert.ToBoolean accepts; a non-convertible object
+			// gives false, and a bad string throws.
+			return convertible != null && this.Value == Convert.ToBoolean(convertible);
+		}
+
+		public void setTest(int index, int value)
+		{
+			this.numbers[index] = value;
+		}
+
+		/// <summary>
+		/// The first n-1 shares are random in [tokenMin, tokenMax), and the last holds the
+		/// remainder so the total is value. Example: value 1 with shares 5, -3, 10, 2 makes the
+		/// last share 1-14 = -13.
+		/// </summary>
+		private void distributeNumber(int value, int tokenMin, int tokenMax, bool negative)
+		{
+			int num = value;
+			int num2 = this.numbers.Length;
+			for (int i = 0; i < num2 - 1; i++)
+			{
+				int num3 = SecureNumberBase<bool>.random.Next(tokenMin, tokenMax);
+				if (negative)
+				{
+					this.numbers[i] = -num3;
+				}
+				else
+				{
+					this.numbers[i] = num3;
+				}
+				num -= num3;
+			}
+			if (negative)
+			{
+				this.numbers[num2 - 1] = -num;
+				return;
+			}
+			this.numbers[num2 - 1] = num;
+		}
+
+		private int[] numbers;
+
+		private int hashSeed;
+	}
+
+}
