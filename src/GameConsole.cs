@@ -220,6 +220,12 @@ namespace GameKernel
 			string expression = typeName + "." + methodName + BuildParameterExpression(paramStrings);
 			List<string> expressions = new List<string>();
 			expressions.Add(expression);
+			MethodInfo method = findMethod(typeName,methodName);
+			if( method != null )
+			{
+				foreach(CommandHelpString help in method.GetCustomAttributes(typeof(CommandHelpString),false))
+					expressions.Add(help.HelpString);
+			}
 			return expressions;	
 	
 		}
