@@ -77,14 +77,14 @@ namespace GameKernel
         {
             initTypeWriters();
 
-            return typeWriters.ContainsKey( type );
+            return typeWriters.ContainsKey( type ) || ( type.HasElementType && type.GetElementType().IsEnum );
         }
 
         public static bool ContainsReaderType( Type type )
         {
             initTypeReaders();
 
-            return typeReaders.ContainsKey( type );
+            return typeReaders.ContainsKey( type ) || ( type.HasElementType && type.GetElementType().IsEnum );
         }
 
         private static void initTypeWriters()
