@@ -99,9 +99,11 @@ namespace GameKernel
             foreach ( var v in collection ) recordCount++;
             writer.Write( recordCount );
 
+            // Each record is written as T, the type BinaryToClass<T> reads it as; a derived
+            // record's own members are not written.
             foreach( T record in collection )
             {                
-                write( writer, record.GetType(), record );
+                write( writer, typeof( T ), record );
             }
 
             writer.Flush();

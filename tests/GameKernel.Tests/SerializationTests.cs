@@ -98,6 +98,11 @@ namespace GameKernel.Tests
             Assert.Null( g.Missing );
             Assert.Equal( 3, g.Level );
             Assert.Equal( 0, g.Skipped );
+
+            // A derived record in a base-typed collection is written as the base type.
+            int length;
+            byte[] parts = new ClassToBinary().ToBinary( new Part[] { new HeavyPart() { Weight = 1, Material = "iron" }, new Part() { Weight = 2 } }, out length );
+            Assert.Equal( new int[] { 1, 2 }, new BinaryToClass<Part>( parts.Take( length ).ToArray() ).Values.Select( p => p.Weight ) );
         }
 
         [Fact]
