@@ -32,7 +32,7 @@ namespace GameKernel
             if (instances.ContainsKey(typeof(T)))
                 throw new Exception("Mapping : try to add duplicate type " + typeof(T));
             
-            // Registration stores null. Add does not check this dictionary.
+            // Registration stores null. Add does not require the type to be registered.
             instances[typeof(T)] = null;
         }
         
@@ -47,8 +47,8 @@ namespace GameKernel
             
             instances[t] = instance;
 
-            // Only links added before this call receive the instance. A link added later keeps a
-            // null instance until SetInstance is called again.
+            // Links added before this call receive the instance here; a link added later takes it
+            // in Add.
             foreach (var entry in map)
             {
                 if (entry.Value.type == t)
@@ -70,19 +70,21 @@ namespace GameKernel
                 throw new Exception("Mapping.Add duplicate fieldname " + fieldName);
             
             Type t = typeof(T);
+            object instance;
+            instances.TryGetValue(t, out instance);
             
             // Public fields are looked up before properties of the same name.
             FieldInfo fieldInfo = t.GetField(targetFieldName);
             if (fieldInfo != null)
             {
-                map.Add(fieldName, new link() { type = typeof(T), fieldInfo = fieldInfo });
+                map.Add(fieldName, new link() { type = typeof(T), instance = instance, fieldInfo = fieldInfo });
                 return;
             }
             
             PropertyInfo propInfo = t.GetProperty(targetFieldName);
             if (propInfo != null)
             {
-               map.Add(fieldName, new link() { type = typeof(T), propertyInfo = propInfo });
+               map.Add(fieldName, new link() { type = typeof(T), instance = instance, propertyInfo = propInfo });
                return;
             }
                         

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace GameKernel
 {
@@ -111,8 +112,6 @@ namespace GameKernel
         {
             try
             {
-                // System.Convert parses with the current culture, so a decimal separator in float
-                // text depends on the machine settings.
                 return System.Convert.ToInt32(value);
             }
             catch (Exception ex)
@@ -128,7 +127,8 @@ namespace GameKernel
          
         private static object textToFloat(string value)
         {
-            return System.Convert.ToSingle(value);
+            // Float text takes '.' as its decimal separator on every machine.
+            return System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
         }
         
         private static object textToText(string value)
@@ -214,7 +214,7 @@ namespace GameKernel
         {
             try
             {
-                float Value = System.Convert.ToSingle(value);
+                float Value = System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
                 SecureFloat sf = new SecureFloat() { Value = Value };
                 return sf;
             }
@@ -233,7 +233,7 @@ namespace GameKernel
                 SecureFloat[] result = new SecureFloat[array.Length];
                 for (int i = 0; i < array.Length; ++i)
                 {
-                    var Value = System.Convert.ToSingle(array[i]);
+                    var Value = System.Convert.ToSingle(array[i], CultureInfo.InvariantCulture);
                     result[i] = new SecureFloat(Value);
                 }
 

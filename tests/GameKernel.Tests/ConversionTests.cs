@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -56,6 +57,20 @@ namespace GameKernel.Tests
             Assert.Equal( new Kind[] { Kind.Red, Kind.Blue }, TextConverter.Convert( "Red;Blue", typeof( Kind[] ) ) );
             Assert.Equal( new Kind[] { Kind.Red, Kind.Blue }, TextConverter.Convert( "Red,Blue", typeof( Kind[] ) ) );
             Assert.Null( TextConverter.Convert( "1", typeof( double ) ) );
+
+            // Float text keeps '.' as its decimal separator where the machine's culture uses ','.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo( "de-DE" );
+            try
+            {
+                Assert.Equal( 2.5f, TextConverter.Convert( "2.5", typeof( float ) ) );
+                Assert.Equal( 0.5f, ( (SecureFloat)TextConverter.Convert( "0.5", typeof( SecureFloat ) ) ).Value );
+                Assert.Equal( 1.5f, ( (SecureFloat[])TextConverter.Convert( "1.5;2", typeof( SecureFloat[] ) ) )[ 0 ].Value );
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]
@@ -165,9 +180,9 @@ namespace GameKernel.Tests
             mapping.AddType<Enemy>();
             mapping.Add<Player>( "hp", "Hp" );
             mapping.Add<Player>( "Name" );
-            mapping.Add<Enemy>( "speed", "Speed" );
             mapping.SetInstance( player );
             mapping.SetInstance( enemy );
+            mapping.Add<Enemy>( "speed", "Speed" );
 
             mapping.SetValue( "hp", 30 );
             mapping.SetValue( "Name", "Bob" );
