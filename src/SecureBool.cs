@@ -90,16 +90,21 @@ namespace GameKernel
 
 		public override TypeCode GetTypeCode()
 		{
-			// Reports Int32 although Value is a bool.
-			return TypeCode.Int32;
+			return TypeCode.Boolean;
 		}
 
 		public override bool Equals(object obj)
 		{
 			IConvertible convertible = obj as IConvertible;
-			// Compares by value with anything Convert.ToBoolean accepts; a non-convertible object
-			// gives false, and a bad string throws.
-			return convertible != null && this.Value == Convert.ToBoolean(convertible);
+			// Compares by value with anything Convert.ToBoolean accepts; anything else gives false.
+			try
+			{
+				return convertible != null && this.Value == Convert.ToBoolean(convertible);
+			}
+			catch (Exception)
+			{
+				return false;
+			}
 		}
 
 		public void setTest(int index, int value)

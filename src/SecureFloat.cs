@@ -85,8 +85,15 @@ namespace GameKernel
             if (obj is IConvertible == false) { return false; }
 
             // Any IConvertible is converted to float before comparing. Input that cannot be
-            // converted makes Convert throw instead of returning false.
-            return Value == Convert.ToSingle(obj);
+            // converted is not equal.
+            try
+            {
+                return Value == Convert.ToSingle(obj);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }

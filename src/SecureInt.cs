@@ -137,7 +137,15 @@ namespace GameKernel
         {
             if (obj is IConvertible == false) { return false; }
 
-            return Value == Convert.ToInt32(obj);
+            // A value that cannot be converted is not equal.
+            try
+            {
+                return Value == Convert.ToInt32(obj);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public void setTest(int index, int value)

@@ -67,7 +67,7 @@ namespace GameKernel
 
         public override TypeCode GetTypeCode()
         {
-            return TypeCode.Single;
+            return TypeCode.Int64;
         }
 
         /// <summary>
@@ -82,9 +82,16 @@ namespace GameKernel
         {
             if (obj is IConvertible == false) { return false; }
 
-            // The other operand is converted to long first. An unconvertible value throws from
-            // Convert.
-            return Value == Convert.ToInt64(obj);
+            // The other operand is converted to long first. A value that cannot be converted is
+            // not equal.
+            try
+            {
+                return Value == Convert.ToInt64(obj);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }

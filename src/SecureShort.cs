@@ -118,7 +118,7 @@ namespace GameKernel
 
         public override TypeCode GetTypeCode()
         {
-            return TypeCode.Int32;
+            return TypeCode.Int16;
         }
 
         public override bool Equals(object obj)
@@ -126,8 +126,15 @@ namespace GameKernel
             if (obj is IConvertible == false) { return false; }
 
             // The operand is compared through an Int32 conversion, so any int-convertible value
-            // can match.
-            return Value == Convert.ToInt32(obj);
+            // can match; a value that cannot be converted is not equal.
+            try
+            {
+                return Value == Convert.ToInt32(obj);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public void setTest(short index, short value)

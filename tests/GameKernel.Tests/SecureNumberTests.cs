@@ -58,6 +58,7 @@ namespace GameKernel.Tests
             long big = new SecureLong( long.MinValue );
             Assert.Equal( long.MinValue, big );
             Assert.Equal( 7L, Convert.ChangeType( new SecureLong( 7 ), typeof( long ) ) );
+            Assert.Equal( TypeCode.Int64, Convert.GetTypeCode( new SecureLong( 7 ) ) );
         }
 
         [Fact]
