@@ -311,8 +311,7 @@ namespace GameKernel
 				return Format.Parameter;
 			
 			
-			// Assumes ")" comes after "("; a line like "A.b)x(" gives a negative length and
-			// Substring throws.
+			// A ")" before "(" stands in the type or method name, which were refused above.
 			string paramString = commandLine.Substring(bracketOpen+1,bracketClose-bracketOpen-1);
 			parameters = paramString.Split(new char[]{','});
 			// "A.b()" yields no arguments. Entries keep their spaces, so "( 1, 2)" passes " 1" and
