@@ -19,9 +19,9 @@ namespace GameKernel
 		public SecureBool()
 		{
 			// Random.Next's upper bound is exclusive, so the share count is 5 to 7.
-			int num = SecureNumberBase<bool>.random.Next(5, 8);
-			this.numbers = new int[num];
-			this.hashSeed = SecureNumberBase<bool>.random.Next(1, 2147483647);
+			int size = random.Next(5, 8);
+			this.numbers = new int[size];
+			this.hashSeed = random.Next(1, int.MaxValue);
 			this.Value = false;
 		}
 
@@ -39,17 +39,17 @@ namespace GameKernel
 			get
 			{
 				token.Check();
-				int num = 0;
+				int sum = 0;
 				int i = 0;
-				int num2 = this.numbers.Length;
-				while (i < num2)
+				int length = this.numbers.Length;
+				while (i < length)
 				{
-					num += this.numbers[i];
+					sum += this.numbers[i];
 					i++;
 				}
 				// Only a sum of exactly 1 reads as true; for example, shares 3, -7, 12, 0, -7 sum
 				// to 1.
-				return num == 1;
+				return sum == 1;
 			}
 			set
 			{
@@ -70,17 +70,17 @@ namespace GameKernel
 
 		public override int GetHashCode()
 		{
-			int num = this.hashSeed;
+			int hash = this.hashSeed;
 			int i = 0;
-			int num2 = this.numbers.Length;
-			while (i < num2)
+			int length = this.numbers.Length;
+			while (i < length)
 			{
 				// Depends on the random shares and seed, so two instances holding equal values
 				// normally hash differently.
-				num += this.numbers[i] * 104729;
+				hash += this.numbers[i] * 104729;
 				i++;
 			}
-			return num;
+			return hash;
 		}
 
 		public override string ToString()
@@ -119,27 +119,27 @@ namespace GameKernel
 		/// </summary>
 		private void distributeNumber(int value, int tokenMin, int tokenMax, bool negative)
 		{
-			int num = value;
-			int num2 = this.numbers.Length;
-			for (int i = 0; i < num2 - 1; i++)
+			int remainder = value;
+			int length = this.numbers.Length;
+			for (int i = 0; i < length - 1; i++)
 			{
-				int num3 = SecureNumberBase<bool>.random.Next(tokenMin, tokenMax);
+				int share = random.Next(tokenMin, tokenMax);
 				if (negative)
 				{
-					this.numbers[i] = -num3;
+					this.numbers[i] = -share;
 				}
 				else
 				{
-					this.numbers[i] = num3;
+					this.numbers[i] = share;
 				}
-				num -= num3;
+				remainder -= share;
 			}
 			if (negative)
 			{
-				this.numbers[num2 - 1] = -num;
+				this.numbers[length - 1] = -remainder;
 				return;
 			}
-			this.numbers[num2 - 1] = num;
+			this.numbers[length - 1] = remainder;
 		}
 
 		private int[] numbers;
