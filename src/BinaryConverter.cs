@@ -115,7 +115,7 @@ namespace GameKernel
         {
             if ( value == null )
             {
-                writer.Write( (int)0 );
+                writer.Write( 0 );
                 return;
             }
             
@@ -128,7 +128,7 @@ namespace GameKernel
         {
             if ( value == null )
             {
-                writer.Write( (int)0 );
+                writer.Write( 0 );
                 return;
             }
 
@@ -264,7 +264,7 @@ namespace GameKernel
         {
             if( value == null )
             {
-                writer.Write( (int)0 );
+                writer.Write( 0 );
                 return;
             }
 
@@ -290,7 +290,7 @@ namespace GameKernel
         {
             if ( value == null )
             {
-                writer.Write( (int)0 );
+                writer.Write( 0 );
                 return;
             }
 
@@ -306,7 +306,7 @@ namespace GameKernel
         {
             if ( value == null )
             {
-                writer.Write( (int)0 );
+                writer.Write( 0 );
                 return;
             }
 
@@ -350,15 +350,15 @@ namespace GameKernel
         {
             int length = reader.ReadInt32();
             // The length comes from the stream. A negative value throws when the array is created.
-            Array voidEnumArray = (Array)Array.CreateInstance( type, length );
+            Array enumArray = Array.CreateInstance( type, length );
             for ( int ii = 0; ii < length; ++ii )
             {
                 // Each element is parsed by name, and a name that is not defined in the enum
                 // throws.
-                object voidEnum = Enum.Parse( type, reader.ReadString() );
-                voidEnumArray.SetValue( voidEnum, ii );
+                object enumValue = Enum.Parse( type, reader.ReadString() );
+                enumArray.SetValue( enumValue, ii );
             }
-            return voidEnumArray;
+            return enumArray;
         }
 
         private static object readInt16( BinaryReader reader )
@@ -398,7 +398,7 @@ namespace GameKernel
 
         private static object readSByte( BinaryReader reader )
         {
-            return (sbyte)reader.ReadSByte();
+            return reader.ReadSByte();
         }
 
         private static object readSecureBool( BinaryReader reader )
@@ -424,22 +424,22 @@ namespace GameKernel
         {
             // The length is taken from the stream as is. A negative length throws on allocation.
             int length = reader.ReadInt32();
-            SecureInt[] voidInt = new SecureInt[length];
+            SecureInt[] values = new SecureInt[length];
             for ( int ii = 0; ii < length; ++ii )
             {
-                voidInt[ ii ] = new SecureInt( reader.ReadInt32() );
+                values[ ii ] = new SecureInt( reader.ReadInt32() );
             }
-            return voidInt;
+            return values;
         }
         private static object readSecureFloatArray( BinaryReader reader )
         {
             int length = reader.ReadInt32();
-            SecureFloat[] voidFloat = new SecureFloat[length];
+            SecureFloat[] values = new SecureFloat[length];
             for ( int ii = 0; ii < length; ++ii )
             {
-                voidFloat[ ii ] = new SecureFloat( reader.ReadSingle() );
+                values[ ii ] = new SecureFloat( reader.ReadSingle() );
             }
-            return voidFloat;
+            return values;
         }
     }
 }

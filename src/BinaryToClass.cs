@@ -169,9 +169,9 @@ namespace GameKernel
                 {
                     string typeInfo = reader.ReadString();
                     Type type = resolveSubType( typeInfo, fieldType );
-                    object voidSub = Activator.CreateInstance( type );
-                    read( type, voidSub );
-                    field.SetValue( target, voidSub );
+                    object subObject = Activator.CreateInstance( type );
+                    read( type, subObject );
+                    field.SetValue( target, subObject );
                 }
             }
 
@@ -197,9 +197,9 @@ namespace GameKernel
                 {
                     string typeInfo = reader.ReadString();
                     Type type = resolveSubType( typeInfo, propType );
-                    object voidSub = Activator.CreateInstance( type );
-                    read( type, voidSub );
-                    property.SetValue( target, voidSub, null );
+                    object subObject = Activator.CreateInstance( type );
+                    read( type, subObject );
+                    property.SetValue( target, subObject, null );
                 }
             }
         }
