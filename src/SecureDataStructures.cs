@@ -154,7 +154,7 @@ public class SecureBufferAllocator
         }
         public override void Dispose()
         {
-            for (int ii = 0; ii < 4; ++ii)
+            for (int ii = 0; ii < buffer.Length; ++ii)
                 buffer[ii] = 0;
         }
     }
@@ -168,7 +168,7 @@ public class SecureBufferAllocator
         }
         public override void Dispose()
         {
-            for (int ii = 0; ii < 8; ++ii)
+            for (int ii = 0; ii < buffer.Length; ++ii)
                 buffer[ii] = 0;
         }
     }
@@ -192,9 +192,6 @@ public class SecureBufferAllocator
         }
     }
 
-    /// <summary>
-    /// The pool lengths here must match the loop bounds of 500 in initialize.
-    /// </summary>
     buffer4[] poolBuffer4 = new buffer4[500];
     buffer8[] poolBuffer8 = new buffer8[500];
     private static SecureBufferAllocator instance = null;
@@ -208,11 +205,11 @@ public class SecureBufferAllocator
         instance = new SecureBufferAllocator();
         instance.random = new Random(Environment.TickCount);
             
-        for (int ii = 0; ii < 500; ++ii)
+        for (int ii = 0; ii < instance.poolBuffer4.Length; ++ii)
         {
             instance.poolBuffer4[ii] = new buffer4();
         }
-        for (int ii = 0; ii < 500; ++ii)
+        for (int ii = 0; ii < instance.poolBuffer8.Length; ++ii)
         {
             instance.poolBuffer8[ii] = new buffer8();
         }
