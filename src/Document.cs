@@ -93,7 +93,7 @@ namespace GameKernel
 		{
 			// Keyed by the exact generic argument, so a value stored as a base type is not found
 			// through a derived type, or the reverse.
-			typeDocs[typeof(T)] = value as object;
+			typeDocs[typeof(T)] = value;
 		}
 		
 		public static T GetClass<T>() where T : class
@@ -102,11 +102,7 @@ namespace GameKernel
 			if(!typeDocs.TryGetValue(typeof(T),out obj))
 				return null;
 			
-			T temp = obj as T;
-			if(temp==null)
-				return null;
-
-			return temp;
+			return obj as T;
 		}
 
 		public static void Clear(string name)
@@ -248,13 +244,7 @@ namespace GameKernel
 				return null;
 			}
 			
-			T result = obj as T;
-			if(result==null)
-			{
-				return null;
-			}
-			
-			return result;
+			return obj as T;
 		}
 		
 		public static T GetEnum<T> (string name) where T : struct, IConvertible

@@ -179,8 +179,7 @@ namespace GameKernel
             try
             {
                 int Value = System.Convert.ToInt32( value );
-                SecureInt si = new SecureInt() { Value = Value };
-                return si;
+                return new SecureInt() { Value = Value };
 
             }
             catch (Exception ex)
@@ -215,8 +214,7 @@ namespace GameKernel
             try
             {
                 float Value = System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
-                SecureFloat sf = new SecureFloat() { Value = Value };
-                return sf;
+                return new SecureFloat() { Value = Value };
             }
             catch (Exception ex)
             {
